@@ -16,7 +16,7 @@ namespace UnityEngine
 
         public Object() => live.Add(this);
 
-        public virtual string name { get; set; }
+        public string name { get; set; }
 
         internal virtual Object Clone()
         {
