@@ -10,7 +10,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.AddressableAssets;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 
 //@formatter:off
@@ -31,15 +30,15 @@ namespace CustomModeLoader
 
         public void Awake()
         {
-            Log = base.Logger;
+            Log = Logger;
             Log.LogInfo("awoken");
             new Harmony("um.wk.custommodeloader").PatchAll();
 
-            SceneManager.sceneLoaded += (UnityAction<Scene, LoadSceneMode>)onceSceneLoads;
+            SceneManager.sceneLoaded += onceSceneLoads;
         }
         public void OnDestroy()
         {
-            SceneManager.sceneLoaded -= (UnityAction<Scene, LoadSceneMode>)onceSceneLoads;
+            SceneManager.sceneLoaded -= onceSceneLoads;
         }
 
         public static void Loadbundles()
