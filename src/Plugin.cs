@@ -93,7 +93,7 @@ namespace CustomModeLoader
 
                     // Modes accumulate across bundles in load order, which is the order the CUSTOM
                     // tab shows them.
-                    loadedgamemodes.AddRange(loadedBundleObjects.OfType<M_Gamemode>().ToList());
+                    loadedgamemodes.AddRange(loadedBundleObjects.OfType<M_Gamemode>());
                     foreach (GameObject go in loadedBundleGOs)
                     {
                         foreach (Renderer render in go.GetComponentsInChildren<Renderer>(true))
@@ -157,7 +157,6 @@ namespace CustomModeLoader
                     }
                     // Refresh after adding holders so the asset manager sees the new levels.
                     CL_AssetManager.RefreshDatabaseList();
-                    loadedbundles = loadedbundles.ToList();
                 }
             }
         }
@@ -168,7 +167,7 @@ namespace CustomModeLoader
             {
                 if (GameObject.Find("Canvas - Screens/Screens/Canvas - Screen - Play/Play Menu/Play Pane/Tabs/Tab Buttons/ModeButton_Custom").transform != null)
                 {
-                    GameObject.Find("Canvas - Screens/Screens/Canvas - Screen - Play/Play Menu/Play Pane/Tabs/Tab Buttons/ModeButton_Custom").transform.gameObject.SetActive(true);
+                    GameObject.Find("Canvas - Screens/Screens/Canvas - Screen - Play/Play Menu/Play Pane/Tabs/Tab Buttons/ModeButton_Custom").SetActive(true);
                 }
 
                 Transform PlayPane_Custom_GameObjectHolder = GameObject.Find("Canvas - Screens/Screens/Canvas - Screen - Play/Play Menu/Play Pane/Tab Objects/Play Pane - Scroll View Tab - Custom/Viewport/Content").transform;
