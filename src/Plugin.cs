@@ -161,7 +161,7 @@ namespace CustomModeLoader
             }
         }
 
-        public void onceSceneLoads(Scene scene, LoadSceneMode unused0)
+        public void onceSceneLoads(Scene scene, LoadSceneMode loadMode)
         {
             if (scene.name == "Main-Menu")
             {
@@ -191,13 +191,13 @@ namespace CustomModeLoader
                 // whose buttons are then wired to this tab's scroll controller.
                 GameObject.Destroy(GameObject.Find("Canvas - Screens/Screens/Canvas - Screen - Play/Play Menu/Play Pane/Tab Objects/Play Pane - Scroll View Tab - Custom/Scroll Holder").transform.gameObject);
 
-                Transform SCRLHLDR = Transform.Instantiate(ScrollHolder_Template, Play_Custom_Tab);
-                UI_ScrollController LCScrollController = Play_Custom_Tab.GetComponent<UI_ScrollController>();
-                SCRLHLDR.Find("Scroll Right Button").GetComponent<Button>().onClick.AddListener(LCScrollController.ScrollToNextPage);
-                SCRLHLDR.Find("Scroll Left Button").GetComponent<Button>().onClick.AddListener(LCScrollController.ScrollToPreviousPage);
+                Transform scrollHolder = Transform.Instantiate(ScrollHolder_Template, Play_Custom_Tab);
+                UI_ScrollController customScrollController = Play_Custom_Tab.GetComponent<UI_ScrollController>();
+                scrollHolder.Find("Scroll Right Button").GetComponent<Button>().onClick.AddListener(customScrollController.ScrollToNextPage);
+                scrollHolder.Find("Scroll Left Button").GetComponent<Button>().onClick.AddListener(customScrollController.ScrollToPreviousPage);
 
-                Transform BannerO = Transform.Instantiate(ModeBanner_Template, PlayPane_Custom_GameObjectHolder);
-                BannerO.GetComponentInChildren<TMP_Text>().text = "CUSTOM";
+                Transform banner = Transform.Instantiate(ModeBanner_Template, PlayPane_Custom_GameObjectHolder);
+                banner.GetComponentInChildren<TMP_Text>().text = "CUSTOM";
                 int i = 0;
                 Transform next = null;
                 foreach (M_Gamemode mode in loadedgamemodes)
@@ -214,8 +214,8 @@ namespace CustomModeLoader
                         }
                     }
 
-                    Transform ModeO = Transform.Instantiate(Mode_Template, next);
-                    ModeO.GetComponent<UI_Gamemode_Button>().gamemode = mode;
+                    Transform modeButton = Transform.Instantiate(Mode_Template, next);
+                    modeButton.GetComponent<UI_Gamemode_Button>().gamemode = mode;
 
                     i++;
                 }
@@ -223,14 +223,14 @@ namespace CustomModeLoader
                 // the third slot; a single leftover gets no filler.
                 if (i % 3 == 2)
                 {
-                    Transform ModeO2 = Transform.Instantiate(Mode_Template, next);
-                    foreach (Transform child in ModeO2)
+                    Transform fillerButton = Transform.Instantiate(Mode_Template, next);
+                    foreach (Transform child in fillerButton)
                     {
                         child.gameObject.SetActive(false);
                     }
-                    ModeO2.GetComponent<Image>().enabled = false;
-                    ModeO2.GetComponent<Button>().enabled = false;
-                    ModeO2.GetComponent<Shadow>().enabled = false;
+                    fillerButton.GetComponent<Image>().enabled = false;
+                    fillerButton.GetComponent<Button>().enabled = false;
+                    fillerButton.GetComponent<Shadow>().enabled = false;
                 }
                 // Width is one 340-unit column per three modes plus 257, e.g. 4 modes give 2
                 // columns and 937; no modes give 257.
